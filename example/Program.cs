@@ -73,12 +73,17 @@ public static class Scene
         Engine.Frame(0.1f);
     }
 
-    // What a foot shows: its property block's _BaseColor where set, else its material's.
-    public static Color Shown(Renderer foot)
+    public static MaterialPropertyBlock Block(Renderer foot)
     {
         MaterialPropertyBlock block = new MaterialPropertyBlock();
         foot.GetPropertyBlock(block, 0);
-        Color set = block.GetColor("_BaseColor");
+        return block;
+    }
+
+    // What a foot shows: its property block's _BaseColor where set, else its material's.
+    public static Color Shown(Renderer foot)
+    {
+        Color set = Block(foot).GetColor("_BaseColor");
         return set == default ? foot.sharedMaterials[0].GetColor("_BaseColor") : set;
     }
 }

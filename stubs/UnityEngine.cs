@@ -129,7 +129,7 @@ namespace UnityEngine
         public Material[] sharedMaterials { get; set; } = new Material[0];
 
         public void GetPropertyBlock(MaterialPropertyBlock properties, int materialIndex) =>
-            properties.values = new Dictionary<string, object>(blocks.GetValueOrDefault(materialIndex) ?? new Dictionary<string, object>());
+            properties.values = blocks.TryGetValue(materialIndex, out var stored) ? new Dictionary<string, object>(stored) : new Dictionary<string, object>();
 
         public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex)
         {

@@ -34,13 +34,6 @@ public class FootColorPluginTests : IDisposable
 
     private static Renderer[] Feet(GameObject player) => player.transform.GetComponentsInChildren<Renderer>(true);
 
-    private static MaterialPropertyBlock Block(Renderer foot)
-    {
-        MaterialPropertyBlock block = new MaterialPropertyBlock();
-        foot.GetPropertyBlock(block, 0);
-        return block;
-    }
-
     private static TextMeshProUGUI Label() => UnityEngine.Object.FindObjectsOfType<TextMeshProUGUI>().SingleOrDefault();
 
     [Fact]
@@ -72,7 +65,7 @@ public class FootColorPluginTests : IDisposable
         Scene.Play(KeyCode.F, 0.1f);
         foreach (Renderer foot in Feet(local))
         {
-            MaterialPropertyBlock block = Block(foot);
+            MaterialPropertyBlock block = Scene.Block(foot);
             Assert.Equal(Color.red, block.GetColor("_BaseColor"));
             Assert.Equal(Color.red, block.GetColor("_Color"));
             Assert.Equal(default(Color), block.GetColor("_TintColor"));
@@ -85,7 +78,7 @@ public class FootColorPluginTests : IDisposable
         Assert.Equal("Feet Color: Turquoise", Label().text);
         Scene.Play(KeyCode.F, 0.1f);
         Assert.Equal("Feet Color: Default", Label().text);
-        Assert.All(Feet(local), foot => Assert.Null(Block(foot).GetTexture("_MainTex")));
+        Assert.All(Feet(local), foot => Assert.Null(Scene.Block(foot).GetTexture("_MainTex")));
         Assert.All(Feet(other), foot => Assert.Equal(grey, Scene.Shown(foot)));
     }
 
@@ -99,7 +92,7 @@ public class FootColorPluginTests : IDisposable
         Scene.Play(KeyCode.F, 3f);
         Assert.Single(Regex.Matches(log.ToString(), "Reset to default"));
         Assert.Equal("Feet Color: Default", Label().text);
-        Assert.All(Feet(local), foot => Assert.Null(Block(foot).GetTexture("_BaseMap")));
+        Assert.All(Feet(local), foot => Assert.Null(Scene.Block(foot).GetTexture("_BaseMap")));
 
         Scene.Play(KeyCode.F, 0.1f);
         Assert.Equal("Feet Color: Red", Label().text);
