@@ -233,13 +233,13 @@ namespace FeetColorMod
             hudText.color = new Color(1f, 1f, 1f, 0f);
             hudText.raycastTarget = false;
 
-            TMP_FontAsset text = GetGameFont();
-            if (text != null)
+            TMP_FontAsset font = GetGameFont();
+            if (font != null)
             {
-                hudText.font = text;
+                hudText.font = font;
                 // The material must come from the same font asset, or glyphs render with the wrong
                 // atlas.
-                hudText.fontSharedMaterial = text.material;
+                hudText.fontSharedMaterial = font.material;
             }
 
             // Thin dark outline
